@@ -10,6 +10,7 @@ using System.Security.Principal;
 using WebDriverManager;
 using WebDriverManager.DriverConfigs.Impl;
 using WebDriverManager.Helpers;
+using Architecture = WebDriverManager.Helpers.Architecture;
 
 namespace ChromedrvUpdate
 {
