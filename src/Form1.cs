@@ -83,7 +83,7 @@ namespace ChromedrvUpdate
             wc_local = new WebClient();
             wc_local.DownloadFileCompleted += new AsyncCompletedEventHandler(FileDownloadCompleted_Local);
 
-            String urlRemoteFilePath = "https://update.example/cs/update/chromedriver/chromedriver_" + strVer + "/chromedriver.exe";
+            String urlRemoteFilePath = Properties.Settings.Default.UpdateServerUrl + "chromedriver_" + strVer + "/chromedriver.exe";
             String localSaveFileFath = "./chromedriver.exe";
             System.Threading.Thread.Sleep(500);
             wc_local.DownloadFileAsync(new Uri(urlRemoteFilePath), localSaveFileFath);
