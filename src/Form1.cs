@@ -72,6 +72,7 @@ namespace ChromedrvUpdate
             if (nChrome_MajorVer < 77)
             {
                 MessageBox.Show("크롬 브라우져 버전이 너무 낮습니다. 브라우져 업데이를 해주세요");
+                Application.Exit();
                 return;
             }
 
@@ -84,7 +85,7 @@ namespace ChromedrvUpdate
             wc_local.DownloadFileCompleted += new AsyncCompletedEventHandler(FileDownloadCompleted_Local);
 
             String urlRemoteFilePath = Properties.Settings.Default.UpdateServerUrl + "chromedriver_" + strVer + "/chromedriver.exe";
-            String localSaveFileFath = "./chromedriver.exe";
+            String localSaveFileFath = Path.Combine(strCurRunPath, "chromedriver.exe");
             System.Threading.Thread.Sleep(500);
             wc_local.DownloadFileAsync(new Uri(urlRemoteFilePath), localSaveFileFath);
         }
@@ -133,6 +134,7 @@ namespace ChromedrvUpdate
                 if (nChrome_MajorVer < 77)
                 {
                     MessageBox.Show("크롬 브라우져 버전이 너무 낮습니다. 브라우져 업데이를 해주세요");
+                    Application.Exit();
                     return;
                 }
 
@@ -238,6 +240,7 @@ namespace ChromedrvUpdate
                     if (nChrome_MajorVer < 77)
                     {
                         MessageBox.Show("크롬 브라우져 버전이 너무 낮습니다. 브라우져 업데이를 해주세요");
+                        System.Windows.Forms.Application.Exit();
                         return;
                     }
 
@@ -259,10 +262,10 @@ namespace ChromedrvUpdate
             {
 
                 var driverPath = new DriverManager(Application.StartupPath)
-                        .SetUpDriver(new ChromeConfig(), VersionResolveStrategy.Latest, Architecture.X32);
+                        .SetUpDriver(new ChromeConfig(), VersionResolveStrategy.MatchingBrowser, Architecture.X32);
 
                 Console.WriteLine(driverPath);
-                //latest버전정보가 없으면 실행되지 않음
+                //버전정보가 없으면 실행되지 않음
                 if (!driverPath.Contains("chromedriver.exe"))
                 {
                     Console.WriteLine("chromedriver정보가 없음..");

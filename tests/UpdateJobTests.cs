@@ -43,10 +43,11 @@ namespace ChromedrvUpdate.Tests
             File.Copy("/bin/sleep", strSleep);
             Process chromedriver = Process.Start(strSleep, "600");
             StartMono(Path.Combine(strBin, "chrome.exe"), strDir).WaitForExit();
+            // 작업 폴더(strDir)가 아닌 프로그램 폴더에 받아야 한다
+            string strDriver = Path.Combine(strBin, "chromedriver.exe");
             Process program = StartMono(strProgram, strDir);
             try
             {
-                string strDriver = Path.Combine(strDir, "chromedriver.exe");
                 string strExpected = "driver /chromedriver_120/chromedriver.exe";
                 string strContent = null;
                 for (int i = 0; i < 600 && strContent != strExpected; i++)
@@ -71,6 +72,7 @@ namespace ChromedrvUpdate.Tests
                     chromedriver.Kill();
                 }
                 server.Stop();
+                File.Delete(strDriver);
                 Directory.Delete(strDir, true);
             }
         }
