@@ -85,9 +85,9 @@ namespace ChromedrvUpdate
             wc_local.DownloadFileCompleted += new AsyncCompletedEventHandler(FileDownloadCompleted_Local);
 
             String urlRemoteFilePath = Properties.Settings.Default.UpdateServerUrl + "chromedriver_" + strVer + "/chromedriver.exe";
-            String localSaveFileFath = Path.Combine(strCurRunPath, "chromedriver.exe");
+            String localSaveFilePath = Path.Combine(strCurRunPath, "chromedriver.exe");
             System.Threading.Thread.Sleep(500);
-            wc_local.DownloadFileAsync(new Uri(urlRemoteFilePath), localSaveFileFath);
+            wc_local.DownloadFileAsync(new Uri(urlRemoteFilePath), localSaveFilePath);
         }
 
         private void FileDownloadCompleted(object sender, AsyncCompletedEventArgs e)
