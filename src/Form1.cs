@@ -203,22 +203,22 @@ namespace ChromedrvUpdate
         }
         public static int GetInstalledBrowserVersionWin(string executableFileName)
         {
-            object browserVersion = Microsoft.Win32.Registry.GetValue(
+            object browserPath = Microsoft.Win32.Registry.GetValue(
                 @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\App Paths\<executableFileName>".Replace("<executableFileName>", executableFileName),
                 string.Empty,
                 null);
-            if (browserVersion != null)
+            if (browserPath != null)
             {
-                return FileVersionInfo.GetVersionInfo(browserVersion.ToString()).FileMajorPart;
+                return FileVersionInfo.GetVersionInfo(browserPath.ToString()).FileMajorPart;
             }
             else
             {
-                object browserVersion_Ex = Microsoft.Win32.Registry.GetValue(
+                object browserPath_Ex = Microsoft.Win32.Registry.GetValue(
                 @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\<executableFileName>".Replace("<executableFileName>", executableFileName),
                 string.Empty,
                 null);
-                if (browserVersion_Ex != null)
-                    return FileVersionInfo.GetVersionInfo(browserVersion_Ex.ToString()).FileMajorPart;
+                if (browserPath_Ex != null)
+                    return FileVersionInfo.GetVersionInfo(browserPath_Ex.ToString()).FileMajorPart;
             }
             return 0;
         }
